@@ -78,13 +78,13 @@ namespace Brironix.ERPAnalyser.Post
                         // Analysis stays null when the call threw, so that report adds nothing.
                         if(analysis != null)
                         {
-                            var cVars = analysis.Tables.Where(t => systemTables.Contains(t.Key, StringComparer.InvariantCultureIgnoreCase))
+                            var reportTables = analysis.Tables.Where(t => systemTables.Contains(t.Key, StringComparer.InvariantCultureIgnoreCase))
                                                       .Select(t => new {
                                                                 Name = t.Key, 
                                                                 Columns = t.Value.Where(v => Settings.UDColumnNames.Contains(v, StringComparer.InvariantCultureIgnoreCase) &&
                                                                             !custUDFieldsMapped.Any(f => f.TableName.Equals(t.Key, StringComparison.InvariantCultureIgnoreCase) && f.FieldName.Equals(v, StringComparison.InvariantCultureIgnoreCase)))
                                                              });
-                            foreach (var t in cVars)
+                            foreach (var t in reportTables)
                             {
                                 string tableName = t.Name;
                                 // Add table to report if required
@@ -113,10 +113,10 @@ namespace Brironix.ERPAnalyser.Post
                 var pFiles = Directory.GetFiles(Settings.Current.BackupDataDirectory, "*.p", SearchOption.AllDirectories);
                 foreach (var progressFile in pFiles)
                 {
-                    ProgressFileInfo.ProgressFile pF = new ProgressFileInfo.ProgressFile(progressFile, Settings.Current.CurrentEnvironment.ProPath);
-                    if (pF.UDFields != null)
+                    ProgressFileInfo.ProgressFile parsedFile = new ProgressFileInfo.ProgressFile(progressFile, Settings.Current.CurrentEnvironment.ProPath);
+                    if (parsedFile.UDFields != null)
                     {
-                        foreach (var tableGroup in pF.UDFields.GroupBy(g => g.TableName))
+                        foreach (var tableGroup in parsedFile.UDFields.GroupBy(g => g.TableName))
                         {
                             string tableName = tableGroup.First().TableName;
 
@@ -145,7 +145,7 @@ namespace Brironix.ERPAnalyser.Post
             }
 
             // remove any that are empty
-            reportAnalysis.Custom.CustomTables.RemoveAll(CustomTable => CustomTable.ColumnCount == 0);
+            reportAnalysis.Custom.CustomTables.RemoveAll(table => table.ColumnCount == 0);
         }
 
         private CustomTable AppendUDTableToReport(ReportAnalysis reportAnalysis, string tableName)
