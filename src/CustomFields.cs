@@ -38,8 +38,7 @@ namespace Brironix.ERPAnalyser.Post
             foreach (var tableGroup in custUDFieldsMapped.GroupBy(x => x.TableName))
             {
 
-                var firstEntry = tableGroup.First();
-                string tableName = firstEntry.TableName;
+                string tableName = tableGroup.First().TableName;
 
                 // Add table to report if required
                 CustomTable table = AppendUDTableToReport(reportAnalysis, tableName);
